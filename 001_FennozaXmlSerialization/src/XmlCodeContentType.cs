@@ -65,6 +65,7 @@ namespace Fennoza.Xml.Serialization
     /// Holds a code that is either a member of E or free text. Text is kept as given, so it is
     /// written back unchanged even when it matched a member.
     /// </summary>
+    [Serializable]
     public class XmlCodeContentType<E> : XmlObject, IEquatable<String> where E : struct
     {
         public static implicit operator XmlCodeContentType<E>(string s)
