@@ -134,10 +134,7 @@ namespace Fennoza.Xml.Serialization.Tests
             Assert.Equal("A", document.DocumentID.SchemeAgencyID);
             Assert.Null(document.DocumentID.SchemeName);
 
-            StringBuilder sb = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(sb, new XmlWriterSettings { OmitXmlDeclaration = true }))
-                document.WriteXml(writer);
-            Assert.Equal("<MyDocument xmlns=\"" + MyDocument.XmlNs + "\"><DocumentID schemeID=\"S\" schemeAgencyID=\"A\">42</DocumentID></MyDocument>", sb.ToString());
+            Assert.Equal("<MyDocument xmlns=\"" + MyDocument.XmlNs + "\"><DocumentID schemeID=\"S\" schemeAgencyID=\"A\">42</DocumentID></MyDocument>", Write(document, null));
 
             MyIdentifierType other = new MyIdentifierType("42") { SchemeID = "T" };
             Assert.True(document.DocumentID.Equals(other));
