@@ -183,8 +183,9 @@ namespace Fennoza.Xml.Serialization.Tests
             sample.Elements["inner", ""] = inner;
             sample.Elements["none", ""] = null;
             sample.Elements["blue", ""] = Colour.Blue;
+            sample.Elements["five", ""] = (Colour)5;
 
-            Assert.Equal("<s n=\"5\" c=\"red\"><list>1</list><list>x</list><list>y</list><inner b=\"true\" /><none /><blue>Blue</blue></s>", Write(sample, "s"));
+            Assert.Equal("<s n=\"5\" c=\"red\"><list>1</list><list>x</list><list>y</list><inner b=\"true\" /><none /><blue>Blue</blue><five>5</five></s>", Write(sample, "s"));
         }
 
         [Fact]

@@ -165,6 +165,9 @@ namespace Fennoza.Xml.Serialization
                                         return;
                                 }
                                 while (reader.IsStartElement());
+                                // Text after a skipped child is ours, and the outer Read would step past it.
+                                if (reader.NodeType == XmlNodeType.Text)
+                                    goto case XmlNodeType.Text;
                                 break;
                             }
                         case XmlNodeType.EndElement:
@@ -302,7 +305,7 @@ namespace Fennoza.Xml.Serialization
                     {
                         string name = o.ToString();
                         FieldInfo field = oType.GetField(name);
-                        writer.WriteString(field.IsDefined(typeof(XmlEnumAttribute), false) ? ((XmlEnumAttribute[])field.GetCustomAttributes(typeof(XmlEnumAttribute), false))[0].Name : name);
+                        writer.WriteString(field != null && field.IsDefined(typeof(XmlEnumAttribute), false) ? ((XmlEnumAttribute[])field.GetCustomAttributes(typeof(XmlEnumAttribute), false))[0].Name : name);
                     }
                     else
                     {                        

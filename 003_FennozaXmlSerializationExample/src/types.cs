@@ -138,12 +138,12 @@ namespace Fennoza.Xml.Serialization.Example
         {
             // Equality looks only at ID. Two identifiers with different scheme or agency
             // attributes but the same ID are equal.
-            return (other == null) ? false : other.ID.Equals(ID);
+            return (other == null) ? false : string.Equals(other.ID, ID);
         }
 
         public bool Equals(string id)
         {
-            return ID.Equals(id);
+            return string.Equals(ID, id);
         }
 
         #region Serialization
@@ -250,7 +250,7 @@ namespace Fennoza.Xml.Serialization.Example
         public override int GetHashCode()
         {
             // The hash is taken from ID alone, to stay consistent with Equals.
-            return ID.GetHashCode();
+            return ID == null ? 0 : ID.GetHashCode();
         }
 
         public override string ToString()
