@@ -99,11 +99,11 @@ namespace Fennoza.Xml.Serialization.Tests
         public void DebuggerRewritesTheDocumentWithTheNewSchemeName()
         {
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-            string output = Path.Combine(root, "002_FennozaXmlSerializationDebugger/bin/Debug");
-            string written = Path.Combine(root, "002_FennozaXmlSerializationDebugger/_io/serialized.xml");
+            string output = Path.Combine(root, "Fennoza.Xml.Serialization.Debugger/bin/Debug");
+            string written = Path.Combine(root, "Fennoza.Xml.Serialization.Debugger/_io/serialized.xml");
             File.Delete(written);
 
-            ProcessStartInfo start = new ProcessStartInfo("mono", "FennozaXmlSerializationDebugger.exe") { WorkingDirectory = output, UseShellExecute = false };
+            ProcessStartInfo start = new ProcessStartInfo("mono", "Fennoza.Xml.Serialization.Debugger.exe") { WorkingDirectory = output, UseShellExecute = false };
             using (Process process = Process.Start(start))
             {
                 process.WaitForExit();
