@@ -19,11 +19,11 @@ namespace Fennoza.Xml.Serialization.Debugger
             // sees only element and text content between tags.
             var readerSettings = new XmlReaderSettings() { IgnoreWhitespace = true };
 
-            MyDocument bookCollection = null;
+            MyDocument document = null;
             using (var reader = XmlReader.Create(pathIn, readerSettings))
-                bookCollection = new MyDocument(reader);
+                document = new MyDocument(reader);
 
-            bookCollection.DocumentID.SchemeName = "A new scheme name";
+            document.DocumentID.SchemeName = "A new scheme name";
 
             var writerSettings = new XmlWriterSettings()
             {
@@ -33,7 +33,7 @@ namespace Fennoza.Xml.Serialization.Debugger
 
             // Indent adds line breaks and indentation.
             using (var writer = XmlWriter.Create(pathOut, writerSettings))
-                bookCollection.WriteXml(writer);
+                document.WriteXml(writer);
 
         }
     }

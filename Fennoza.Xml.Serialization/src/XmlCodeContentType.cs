@@ -23,8 +23,8 @@ namespace Fennoza.Xml.Serialization
 
         private static Type GetEnumType()
         {
-            Type s = typeof(E);
-            return s.IsEnum ? s : Nullable.GetUnderlyingType(s);
+            Type type = typeof(E);
+            return type.IsEnum ? type : Nullable.GetUnderlyingType(type);
         }
 
         /// <summary>
